@@ -1,0 +1,68 @@
+using eFacturaManager.Abstract.Services;
+using eFacturaManager.Model.Settings;
+using Microsoft.Win32;
+using Prism.Commands;
+using Prism.Mvvm;
+using System.Windows.Input;
+
+namespace eFacturaManager.UI.ViewModels
+{
+    /// <summary>
+    /// Holds the settings object from the persisted settings document and lets the user pick its
+    /// data and PDF output folders.
+    /// </summary>
+    public class MainSettingsViewModel : BindableBase
+    {
+        private readonly IFileSystemService _fileSystemService;
+        private AppSettings data;
+
+        public ICommand AddExportLocationCommand { get; }
+        public ICommand AddPdfExportLocationCommand { get; }
+
+        public AppSettings Data
+        {
+            get { return data; }
+            set { SetProperty(ref data, value); }
+        }
+
+        public MainSettingsViewModel(IPersistedDocumentService<SettingsDocument> documentService, IFileSystemService fileSystemService)
+        {
+            _fileSystemService = fileSystemService;
+            AddExportLocationCommand = new DelegateCommand(OnAddExportLocation);
+            AddPdfExportLocationCommand = new DelegateCommand(OnAddPdfExportLocation);
+            // Data is read once here, so a settings document replaced later is not picked up by
+            // this view model.
+            Data = documentService.GetDocument<SettingsDocument>().Settings;
+        }
+
+        private void OnAddPdfExportLocation()
+        {
+            Data.CurrentConnection.MainSettings.PdfOutputFolder = _fileSystemService.OpenFolderBrowserDialog();
+        }
+
+        private void OnAddExportLocation()
+        {
+            // A cancelled dialog returns an empty string, which is written over any folder already
+            // set.
+            Data.CurrentConnection.MainSettings.OutputFolder = OpenDialog();
+        }
+
+        /// <summary>
+        /// Returns the chosen folder path, or an empty string when the dialog is closed without a
+        /// choice.
+        /// </summary>
+        private string OpenDialog()
+        {
+            Microsoft.Win32.OpenFolderDialog dialog  = new Microsoft.Win32.OpenFolderDialog();
+            dialog.Title = "Select Folder";
+
+            if (dialog.ShowDialog() == true)
+            {
+                string selectedFolder = dialog.FolderName;
+                return selectedFolder;
+            }
+
+            return string.Empty;
+        }
+    }
+}

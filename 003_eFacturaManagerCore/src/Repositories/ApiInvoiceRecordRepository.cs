@@ -59,5 +59,14 @@ namespace eFacturaManager.Core.Repositories
             _dbContext.ApiInvoiceRecords.Update(invoiceRecord);
             await _dbContext.SaveChangesAsync();
         }
+
+        public async Task UpdateDownloadStatusAsync(int recordId, bool isDownloaded, string filePath, DateTime downloadDate)
+        {
+            var invoiceRecord = await GetByIdAsync(recordId);
+            invoiceRecord.IsDownloaded = isDownloaded;
+            invoiceRecord.FilePath = filePath;
+            invoiceRecord.DateModified = downloadDate;
+            await _dbContext.SaveChangesAsync();
+        }
     }
 }

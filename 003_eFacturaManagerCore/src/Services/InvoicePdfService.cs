@@ -1,14 +1,14 @@
 using Microsoft.Extensions.Logging;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 using eFacturaManager.Abstract.Services;
 using eFacturaManager.Model.Reporting;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using eFacturaManager.Common.Utilities;
-using PdfSharp.Pdf;
-using PdfSharp.Pdf.IO;
+using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.IO;
 using System.IO;
 
 namespace eFacturaManager.Core.Services;
@@ -348,14 +348,14 @@ public class InvoicePdfService : IInvoicePdfService
         var titleTop = section.AddParagraph("RO e-factura");
         titleTop.Format.Alignment = ParagraphAlignment.Right;
         titleTop.Format.Font.Size = Unit.FromPoint(12);
-        titleTop.Format.Font.Color = Color.FromRgb(70, 70, 70);
+        titleTop.Format.Font.Color = new Color(70, 70, 70);
 
         // Invoice Title
         var title = section.AddParagraph("FACTURA");
         title.Format.Alignment = ParagraphAlignment.Left;
         title.Format.Font.Size = Unit.FromPoint(18);
         title.Format.Font.Bold = true;
-        title.Format.Font.Color = Color.FromRgb(200, 20, 30);
+        title.Format.Font.Color = new Color(200, 20, 30);
 
         // Invoice Number
         var invoiceNumber = section.AddParagraph("Numarul: " + reportData.InvoiceNumber);
@@ -399,7 +399,7 @@ public class InvoicePdfService : IInvoicePdfService
         var supplierTitle2 = row.Cells[0].AddParagraph(reportData.Supplier.Name ?? "");
         supplierTitle2.Format.Font.Size = Unit.FromPoint(12);
         supplierTitle2.Format.Font.Bold = true;
-        supplierTitle2.Format.Font.Color = Color.FromRgb(200, 20, 30);
+        supplierTitle2.Format.Font.Color = new Color(200, 20, 30);
 
         // Trim is called directly on CityName and County, so both must be non-null. Name is
         // coalesced to an empty string, but these are not.
@@ -416,7 +416,7 @@ public class InvoicePdfService : IInvoicePdfService
         var customerTitle2 = row.Cells[1].AddParagraph(reportData.Customer.Name ?? "");
         customerTitle2.Format.Font.Size = Unit.FromPoint(12);
         customerTitle2.Format.Font.Bold = true;
-        customerTitle2.Format.Font.Color = Color.FromRgb(200, 20, 30);
+        customerTitle2.Format.Font.Color = new Color(200, 20, 30);
 
         var customerDetails = row.Cells[1].AddParagraph($"\nCIF: {reportData.Customer.CUI}" +
             $"\nRC: {reportData.Customer.RegCom}" +

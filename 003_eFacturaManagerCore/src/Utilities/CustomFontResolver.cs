@@ -1,10 +1,12 @@
-using PdfSharp.Fonts;
+using PdfSharpCore.Fonts;
 using System.Reflection;
 
 namespace eFacturaManager.Core.Utilities
 {
     public class CustomFontResolver : IFontResolver
     {
+        public string DefaultFontName => "Verdana";
+
         /// <summary>
         /// Face names come from ResolveTypeface and are lowercased before matching against the
         /// cases below.

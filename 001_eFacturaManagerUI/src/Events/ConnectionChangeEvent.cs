@@ -46,4 +46,10 @@ namespace eFacturaManager.UI.Events
     public class ToggleMenuEvent : PubSubEvent<bool>
     {
     }
+    /// <summary>
+    /// Published after each update check; subscribers read the result from IUpdateService.
+    /// </summary>
+    public class UpdateRefreshEvent : PubSubEvent
+    {
+    }
 }

@@ -15,7 +15,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using Prism.Services.Dialogs;
-using MigraDoc.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -556,8 +556,12 @@ namespace eFacturaManager.UI.ViewModels
             exportCancellationSource = null;
         }
 
+        /// <summary>
+        /// This page sends nothing; the completion releases the toolbar and the menu.
+        /// </summary>
         protected override void OnEFacturaExport()
         {
+            eventAggregator.GetEvent<EFacturaExportCompletedEvent>().Publish();
         }
     }
 }

@@ -367,8 +367,12 @@ namespace eFacturaManager.UI.ViewModels
             }
         }
 
+        /// <summary>
+        /// This page sends nothing; the completion releases the toolbar and the menu.
+        /// </summary>
         protected override void OnEFacturaExport()
         {
+            eventAggregator.GetEvent<EFacturaExportCompletedEvent>().Publish();
         }
     }
 }

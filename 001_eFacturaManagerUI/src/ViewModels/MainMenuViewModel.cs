@@ -116,7 +116,7 @@ namespace eFacturaManager.UI.ViewModels
             if (settings != null && settings.CurrentConnection != null)
             {
                 LicensingInfo? info = await licensingService.RefreshData();
-                if (info.Exit) 
+                if (info?.Exit == true)
                 {
                     // Shutdown only requests exit and then returns, so the publish below still
                     // runs.

@@ -47,6 +47,12 @@ namespace eFacturaManager.UI.ViewModels
             _eventAggregator.GetEvent<UpdateRefreshEvent>().Subscribe(() =>
             {
                 UpdateInfo = _updateService.GetUpdateInfo();
+                // A failed check leaves no update info, and then there is no update to show.
+                if (UpdateInfo == null)
+                {
+                    UpdateAvailable = false;
+                    return;
+                }
 
                 Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
                 // The Version constructor throws if LatestVersion is null or not a parseable

@@ -19,16 +19,16 @@ namespace eFacturaManager.Tests
         /// <summary>
         /// A ZIP as SPV hands it out: the signature XML first, then the invoice.
         /// </summary>
-        public static string InvoiceZip(string folder, string name = "4200001.zip")
+        public static string InvoiceZip(string folder, string id = "4200001")
         {
-            var zipPath = Path.Combine(folder, name);
+            var zipPath = Path.Combine(folder, id + ".zip");
             using var archive = ZipFile.Open(zipPath, ZipArchiveMode.Create);
-            var signature = archive.CreateEntry("semnatura_4200001.xml");
+            var signature = archive.CreateEntry("semnatura_" + id + ".xml");
             using (var writer = new StreamWriter(signature.Open()))
             {
                 writer.Write("<Signature xmlns=\"http://www.w3.org/2000/09/xmldsig#\"/>");
             }
-            archive.CreateEntryFromFile(InvoiceXml, "4200001.xml");
+            archive.CreateEntryFromFile(InvoiceXml, id + ".xml");
             return zipPath;
         }
     }

@@ -4,7 +4,6 @@ using eFacturaManager.Core.Services;
 using eFacturaManager.Model.Settings;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Net;
-using System.Net.Http.Headers;
 using Xunit;
 
 namespace eFacturaManager.Tests
@@ -63,9 +62,7 @@ namespace eFacturaManager.Tests
             {
                 if (r.RequestUri.ToString().EndsWith("descarcare?id=4200001"))
                 {
-                    var zip = new ByteArrayContent(File.ReadAllBytes(TestFiles.InvoiceZip(TestFiles.NewFolder())));
-                    zip.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
-                    return new HttpResponseMessage(HttpStatusCode.OK) { Content = zip };
+                    return StubHttpHandler.ZipReply("4200001");
                 }
                 return StubHttpHandler.Reply(HttpStatusCode.OK, "{\"eroare\":\"Nu exista factura\"}");
             });

@@ -2,7 +2,6 @@ using eFacturaManager.Model;
 using eFacturaManager.UI.Events;
 using Prism.Regions;
 using System.Net;
-using System.Net.Http.Headers;
 using Xunit;
 
 namespace eFacturaManager.Tests
@@ -94,9 +93,7 @@ namespace eFacturaManager.Tests
                         "{\"data_creare\":\"202611201030\",\"cif\":\"12345674\",\"id_solicitare\":\"5001\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200001\"}",
                         "{\"data_creare\":\"202611211100\",\"cif\":\"12345674\",\"id_solicitare\":\"5002\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200002\"}"));
                 }
-                var zip = new ByteArrayContent(File.ReadAllBytes(TestFiles.InvoiceZip(TestFiles.NewFolder(), url.Split('=').Last())));
-                zip.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
-                return new HttpResponseMessage(HttpStatusCode.OK) { Content = zip };
+                return StubHttpHandler.ZipReply(url.Split('=').Last());
             });
             var page = screens.Invoice();
             page.OnNavigatedTo(ToPage);

@@ -29,6 +29,16 @@ namespace eFacturaManager.Tests
 
         public static HttpResponseMessage Reply(HttpStatusCode status, string body, string mediaType = "application/json") =>
             new(status) { Content = new StringContent(body, Encoding.UTF8, mediaType) };
+
+        /// <summary>
+        /// The ZIP SPV hands out for message id, as application/zip.
+        /// </summary>
+        public static HttpResponseMessage ZipReply(string id)
+        {
+            var zip = new ByteArrayContent(File.ReadAllBytes(TestFiles.InvoiceZip(TestFiles.NewFolder(), id)));
+            zip.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/zip");
+            return new HttpResponseMessage(HttpStatusCode.OK) { Content = zip };
+        }
     }
 
     /// <summary>

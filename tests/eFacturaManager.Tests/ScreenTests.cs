@@ -1,6 +1,7 @@
 using eFacturaManager.Model;
 using eFacturaManager.UI.Events;
 using Prism.Regions;
+using System.IO.Compression;
 using System.Net;
 using Xunit;
 
@@ -44,12 +45,14 @@ namespace eFacturaManager.Tests
             var folder = TestFiles.NewFolder();
             var note = Path.Combine(folder, "note.xml");
             File.WriteAllText(note, "<note>nu e factura</note>");
+            var signatureOnly = Path.Combine(folder, "semnatura.zip");
+            using (var archive = ZipFile.Open(signatureOnly, ZipArchiveMode.Create)) archive.CreateEntry("semnatura_1.xml");
             var loaded = screens.Next<LoadCompletedEvent>();
 
-            page.FileDropCommand.Execute(new[] { TestFiles.InvoiceXml, TestFiles.InvoiceZip(folder), note, Path.Combine(folder, "readme.txt") });
+            page.FileDropCommand.Execute(new[] { TestFiles.InvoiceXml, TestFiles.InvoiceZip(folder), note, signatureOnly, Path.Combine(folder, "readme.txt") });
             await loaded;
 
-            Assert.Equal(3, page.Records.Count);
+            Assert.Equal(4, page.Records.Count);
             foreach (var record in page.Records.Take(2))
             {
                 Assert.Equal(("FCT-2026-0042", "Furnizorul Test SRL", "RO12345674"), (record.InvoiceNumber, record.Emitent, record.CifEmitent));
@@ -59,6 +62,8 @@ namespace eFacturaManager.Tests
             }
             Assert.Null(page.Records[2].PdfFileName);
             Assert.Contains("does not contain a valid invoice", page.Records[2].Detalii);
+            Assert.Null(page.Records[3].PdfFileName);
+            Assert.Contains("No suitable XML file found in the ZIP archive", page.Records[3].Detalii);
         }
 
         [Fact]
@@ -75,14 +80,15 @@ namespace eFacturaManager.Tests
             page.OnNavigatedTo(ToPage);
             var exported = screens.Next<ExportCompletedEvent>();
 
-            screens.UserActionsBar().ExportCommand.Execute(null);
+            var bar = screens.UserActionsBar();
+            screens.Click(bar.ExportCommand);
             await exported;
 
             Assert.Equal(new[] { "a.pdf" }, Directory.GetFiles(screens.FileSystem.Folder).Select(Path.GetFileName));
         }
 
         [Fact]
-        public async Task Spv_invoices_are_listed_downloaded_and_converted_with_the_connections_token()
+        public async Task Spv_invoices_are_listed_downloaded_and_converted_with_the_connections_token_and_a_failed_download_is_listed_without_pdf()
         {
             var screens = new Screens(r =>
             {
@@ -93,32 +99,35 @@ namespace eFacturaManager.Tests
                         "{\"data_creare\":\"202611201030\",\"cif\":\"12345674\",\"id_solicitare\":\"5001\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200001\"}",
                         "{\"data_creare\":\"202611211100\",\"cif\":\"12345674\",\"id_solicitare\":\"5002\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200002\"}"));
                 }
-                return StubHttpHandler.ZipReply(url.Split('=').Last());
+                return url.EndsWith("4200001")
+                    ? StubHttpHandler.Reply(HttpStatusCode.OK, "{\"eroare\":\"Nu exista factura\"}")
+                    : StubHttpHandler.ZipReply(url.Split('=').Last());
             });
             var page = screens.Invoice();
             page.OnNavigatedTo(ToPage);
             var bar = screens.UserActionsBar();
 
             var refused = screens.Next<LoadCompletedEvent>();
-            bar.LoadCommand.Execute(null);
+            screens.Click(bar.LoadCommand);
             await refused;
             Assert.Contains("Nu sunteți conectat la SPV", screens.Dialogs.Messages.Single());
 
             screens.Connection.EFacturaSettings.SPVAuthSettings.AccessToken = "tok-spv";
             var noCui = screens.Next<LoadCompletedEvent>();
-            bar.LoadCommand.Execute(null);
+            screens.Click(bar.LoadCommand);
             await noCui;
             Assert.Contains("codul unic de înregistrare", screens.Dialogs.Messages.Last());
             Assert.Empty(screens.Http.Requests);
 
             screens.Connection.EFacturaSettings.SupplierSettings.Id = "12345674";
             var loaded = screens.Next<LoadCompletedEvent>();
-            bar.LoadCommand.Execute(null);
+            screens.Click(bar.LoadCommand);
             await loaded;
 
             Assert.Equal(new[] { "4200001", "4200002" }, page.Records.Select(r => r.Id));
-            Assert.All(page.Records, r => Assert.Equal(("FCT-2026-0042", "Furnizorul Test SRL"), (r.InvoiceNumber, r.Emitent)));
-            Assert.All(page.Records, r => Assert.True(File.Exists(r.PdfFileName)));
+            Assert.Equal((null, null), (page.Records[0].InvoiceNumber, page.Records[0].PdfFileName));
+            Assert.Equal(("FCT-2026-0042", "Furnizorul Test SRL"), (page.Records[1].InvoiceNumber, page.Records[1].Emitent));
+            Assert.True(File.Exists(page.Records[1].PdfFileName));
             Assert.All(screens.Http.Requests, r => Assert.Equal("Bearer tok-spv", r.Request.Headers.Authorization.ToString()));
             Assert.Equal(3, screens.Http.Requests.Count);
         }
@@ -171,7 +180,7 @@ namespace eFacturaManager.Tests
             local.OnNavigatedTo(ToPage);
             var loaded = screens.Next<LoadCompletedEvent>();
 
-            screens.UserActionsBar().LoadCommand.Execute(null);
+            screens.Click(screens.UserActionsBar().LoadCommand);
             await loaded;
 
             Assert.Equal(1, screens.FileSystem.MultiFileDialogs);

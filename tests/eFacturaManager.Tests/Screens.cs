@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Regions;
 using Prism.Services.Dialogs;
+using System.Windows.Input;
 
 namespace eFacturaManager.Tests
 {
@@ -65,6 +66,22 @@ namespace eFacturaManager.Tests
         public UserActionsBarViewModel UserActionsBar() => new(Events, Settings);
 
         /// <summary>
+        /// Runs a command as a click does: on this thread, which is the UI thread while it runs.
+        /// </summary>
+        public void Click(ICommand command)
+        {
+            FileSystem.UiThread = Environment.CurrentManagedThreadId;
+            try
+            {
+                command.Execute(null);
+            }
+            finally
+            {
+                FileSystem.UiThread = null;
+            }
+        }
+
+        /// <summary>
         /// Completes when the event is next published.
         /// </summary>
         public Task Next<TEvent>() where TEvent : PubSubEvent, new()
@@ -75,21 +92,29 @@ namespace eFacturaManager.Tests
         }
     }
 
+    /// <summary>
+    /// Windows shows the file and folder dialogs on the UI thread only: the pages' load and export
+    /// dialogs fail unless opened on the thread of a Screens.Click, while the command runs.
+    /// </summary>
     public class TestFileSystem : IFileSystemService
     {
+        public int? UiThread { get; set; }
         public string Folder { get; set; } = "";
         public string[] Files { get; set; } = Array.Empty<string>();
         public int MultiFileDialogs { get; private set; }
 
-        public string OpenFolderBrowserDialog() => Folder;
+        public string OpenFolderBrowserDialog() => OnUiThread(Folder);
         public string OpenFileDialog(string filter = null) => Files.FirstOrDefault() ?? "";
         public string SaveFileDialog(string defaultExt = null, string filter = null) => Files.FirstOrDefault() ?? "";
 
         public string[] OpenMultiFileDialog(string filter = null)
         {
             MultiFileDialogs++;
-            return Files;
+            return OnUiThread(Files);
         }
+
+        private T OnUiThread<T>(T answer) => Environment.CurrentManagedThreadId == UiThread
+            ? answer : throw new InvalidOperationException("A file dialog was opened off the UI thread.");
     }
 
     /// <summary>

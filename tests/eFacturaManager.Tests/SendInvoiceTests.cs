@@ -58,11 +58,11 @@ namespace eFacturaManager.Tests
             var bar = screens.UserActionsBar();
 
             var loaded = screens.Next<LoadCompletedEvent>();
-            bar.LoadCommand.Execute(null);
+            screens.Click(bar.LoadCommand);
             await loaded;
             page.SelectAllCommand.Execute(true);
             var sent = screens.Next<EFacturaExportCompletedEvent>();
-            bar.EFacturaExportCommand.Execute(null);
+            screens.Click(bar.EFacturaExportCommand);
             await sent;
 
             var address = EFactura.EFACTURA_PROD_URL;
@@ -78,7 +78,7 @@ namespace eFacturaManager.Tests
 
             connection.SPVUpload = false;
             sent = screens.Next<EFacturaExportCompletedEvent>();
-            bar.EFacturaExportCommand.Execute(null);
+            screens.Click(bar.EFacturaExportCommand);
             await sent;
             Assert.Equal(4, spv.Calls.Count);
             Assert.Single(screens.Dialogs.Messages);

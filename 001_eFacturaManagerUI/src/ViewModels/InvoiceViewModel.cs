@@ -302,12 +302,13 @@ namespace eFacturaManager.UI.ViewModels
                 }
 
                 var record = mapper.Map<ApiInvoiceRecord>(item);
-                await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
+                bool downloaded = await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
                 // The archive path assumes DownloadEInvoice writes "<Id>.zip" into the output
                 // folder.
                 record.FileName = Path.Combine(path, record.Id + ".zip");
                 logger.LogInformation("Path: " + record.FileName);
-                record.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(record.FileName, appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
+                // A failed download leaves no archive: the record then has no XML.
+                record.XmlFileName = downloaded ? await fileExtractionService.ExtractXmlFileToFolderAsync(record.FileName, appDataFolderService.GetXmlFilesFolderPath(), "semnatura") : null;
                 logger.LogInformation("XML Path: " + record.XmlFileName);
                 // Records whose archive yields no XML are still listed, without a PDF and without
                 // party details.
@@ -521,13 +522,12 @@ namespace eFacturaManager.UI.ViewModels
 
             if (exportCancellationSource is null) exportCancellationSource = new CancellationTokenSource(); 
 
+            // The folder dialog opens on the calling (UI) thread, before Task.Run.
+            string path = Records.Any(r => r.IsSelected) ? fileSystemService.OpenFolderBrowserDialog() : null;
             await Task.Run(async () =>
             {
                 if (Records.Any(r => r.IsSelected))
                 {
-                    // Runs inside Task.Run, so the folder dialog is opened from a background
-                    // thread.
-                    string path = fileSystemService.OpenFolderBrowserDialog();
                     if (!string.IsNullOrEmpty(path) && Path.Exists(path))
                     {
                         Debug.WriteLine("Path: " + path);

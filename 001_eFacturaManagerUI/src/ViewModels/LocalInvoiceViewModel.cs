@@ -97,26 +97,28 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				if (invoice.FileName.EndsWith(".zip"))
-				{
-					logger.LogInformation("ZIP: " + invoice.FileName);
-
-					invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
-						invoice.FileName,
-						appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
-					logger.LogInformation("XML: " + invoice.XmlFileName);
-				}
-
-				if (invoice.FileName.EndsWith(".xml"))
-				{
-					invoice.XmlFileName = invoice.FileName;
-					logger.LogInformation("Already XML: " + invoice.XmlFileName);
-				}
-
-				if (!string.IsNullOrEmpty(invoice.XmlFileName))
+				// A ZIP is extracted inside the try, so an archive without an invoice XML is listed
+				// with the reason in Detalii.
+				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
 				{
 					try
 					{
+						if (invoice.FileName.EndsWith(".zip"))
+						{
+							logger.LogInformation("ZIP: " + invoice.FileName);
+
+							invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
+								invoice.FileName,
+								appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
+							logger.LogInformation("XML: " + invoice.XmlFileName);
+						}
+
+						if (invoice.FileName.EndsWith(".xml"))
+						{
+							invoice.XmlFileName = invoice.FileName;
+							logger.LogInformation("Already XML: " + invoice.XmlFileName);
+						}
+
 						var reportData = await invoiceProcessingService.ProcessInvoiceAsync(invoice.XmlFileName);
 
 						var sanitizedFileName = Path.ChangeExtension(Path.GetFileName(invoice.XmlFileName), ".pdf");
@@ -224,11 +226,11 @@ namespace eFacturaManager.UI.ViewModels
 			Records.Clear();
 			string pdfPath = appDataFolderService.GetPdfFilesFolderPath();
 
-			// Run heavy processing on a background thread
+			// The file dialog opens on the calling (UI) thread; the rest runs on a background thread
+			string[]? files = fileSystemService.OpenMultiFileDialog("Fisiere .zip sau .xml|*.zip;*.xml");
 			List<ApiInvoiceRecord> invoices = await Task.Run(() =>
 			{
 				List<ApiInvoiceRecord> results = [];
-				string[]? files = fileSystemService.OpenMultiFileDialog("Fisiere .zip sau .xml|*.zip;*.xml");
 				if (files != null)
 				{
 					foreach (var file in files)
@@ -249,26 +251,28 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				if (invoice.FileName.EndsWith(".zip"))
-				{
-					logger.LogInformation("ZIP: " + invoice.FileName);
-
-					invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
-						invoice.FileName,
-						appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
-					logger.LogInformation("XML: " + invoice.XmlFileName);
-				}
-
-				if (invoice.FileName.EndsWith(".xml"))
-				{
-					invoice.XmlFileName = invoice.FileName;
-					logger.LogInformation("Already XML: " + invoice.XmlFileName);
-				}
-
-				if (!string.IsNullOrEmpty(invoice.XmlFileName))
+				// A ZIP is extracted inside the try, so an archive without an invoice XML is listed
+				// with the reason in Detalii.
+				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
 				{
 					try
 					{
+						if (invoice.FileName.EndsWith(".zip"))
+						{
+							logger.LogInformation("ZIP: " + invoice.FileName);
+
+							invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
+								invoice.FileName,
+								appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
+							logger.LogInformation("XML: " + invoice.XmlFileName);
+						}
+
+						if (invoice.FileName.EndsWith(".xml"))
+						{
+							invoice.XmlFileName = invoice.FileName;
+							logger.LogInformation("Already XML: " + invoice.XmlFileName);
+						}
+
 						var reportData = await invoiceProcessingService.ProcessInvoiceAsync(invoice.XmlFileName);
 
 						var sanitizedFileName = Path.ChangeExtension(Path.GetFileName(invoice.XmlFileName), ".pdf");
@@ -319,13 +323,13 @@ namespace eFacturaManager.UI.ViewModels
                 return;
 
             exportCancellationSource ??= new CancellationTokenSource();
-            
+            // The folder dialog opens on the calling (UI) thread, before the copying starts.
+            var selectedFolder = Records.Any(r => r.IsSelected) ? fileSystemService.OpenFolderBrowserDialog() : null;
+
             await Task.Run(async () =>
             {
                 if (Records.Any(r => r.IsSelected))
                 {
-                    var selectedFolder = fileSystemService.OpenFolderBrowserDialog();
-
                     if (!string.IsNullOrEmpty(selectedFolder) && Path.Exists(selectedFolder))
                     {
                         Debug.WriteLine("Path: " + selectedFolder);

@@ -43,7 +43,8 @@ namespace Prism.Mvvm
 {
     /// <summary>
     /// AutoWireViewModel="True" on a view X in a ".Views" namespace sets its DataContext to XViewModel
-    /// from the ".ViewModels" namespace of the same assembly, made by the container.
+    /// (XModel when X ends in "View") from the ".ViewModels" namespace of the same assembly, made by
+    /// the container.
     /// </summary>
     public static class ViewModelLocator
     {
@@ -59,7 +60,7 @@ namespace Prism.Mvvm
             if (d is FrameworkElement view && (bool)e.NewValue && ContainerLocator.Container != null)
             {
                 var viewType = view.GetType();
-                var name = viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel";
+                var name = viewType.FullName.Replace(".Views.", ".ViewModels.") + (viewType.Name.EndsWith("View") ? "Model" : "ViewModel");
                 view.DataContext = ContainerLocator.Container.Resolve(viewType.Assembly.GetType(name, true));
             }
         }

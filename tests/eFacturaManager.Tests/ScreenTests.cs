@@ -12,25 +12,29 @@ namespace eFacturaManager.Tests
         private static readonly NavigationContext ToPage = new(new Uri("Page", UriKind.Relative));
 
         [Fact]
-        public async Task Menu_moves_between_pages_but_not_while_a_load_runs_and_a_connection_change_empties_the_pages()
+        public async Task Menu_moves_between_pages_but_not_while_a_load_runs_the_toolbar_rests_on_settings_and_a_connection_change_empties_the_pages()
         {
             var screens = new Screens();
             var menu = screens.MainMenu();
+            var bar = screens.UserActionsBar();
             var page = screens.LocalInvoice();
-            page.Records.Add(new ApiInvoiceRecord());
 
             menu.MenuChangedCommand.Execute(menu.ExtraItems[0]);
             Assert.Equal(new[] { "ContentRegion/SettingsView" }, screens.Regions.Requests);
             Assert.True(menu.ExtraItems[0].IsSelected);
             Assert.DoesNotContain(menu.Items, i => i.IsSelected);
+            Assert.False(bar.LoadCommand.CanExecute(null) || bar.ExportCommand.CanExecute(null) || bar.EFacturaExportCommand.CanExecute(null));
 
-            screens.UserActionsBar().LoadCommand.Execute(null);
+            menu.MenuChangedCommand.Execute(menu.Items[0]);
+            Assert.True(bar.LoadCommand.CanExecute(null));
+            screens.Click(bar.LoadCommand);
             menu.MenuChangedCommand.Execute(menu.Items[1]);
-            Assert.Single(screens.Regions.Requests);
+            Assert.Equal(2, screens.Regions.Requests.Count);
             Assert.False(menu.Items[1].IsSelected);
 
             screens.Events.GetEvent<LoadCompletedEvent>().Publish();
-            menu.MenuChangedCommand.Execute(menu.Items[0]);
+            Assert.False(menu.IsBusy);
+            page.Records.Add(new ApiInvoiceRecord());
             screens.Events.GetEvent<ConnectionChangeEvent>().Publish(true);
             Assert.Empty(page.Records);
             Assert.Equal("ContentRegion/LocalInvoiceView", screens.Regions.Requests.Last());
@@ -67,7 +71,7 @@ namespace eFacturaManager.Tests
         }
 
         [Fact]
-        public async Task Export_copies_the_selected_pdfs_of_the_page_on_screen()
+        public async Task Export_copies_the_selected_pdfs_of_the_page_on_screen_and_send_there_releases_the_toolbar()
         {
             var screens = new Screens();
             var page = screens.LocalInvoice();
@@ -85,10 +89,13 @@ namespace eFacturaManager.Tests
             await exported;
 
             Assert.Equal(new[] { "a.pdf" }, Directory.GetFiles(screens.FileSystem.Folder).Select(Path.GetFileName));
+            screens.Click(bar.EFacturaExportCommand);
+            Assert.False(bar.IsBusy);
+            Assert.True(bar.LoadCommand.CanExecute(null));
         }
 
         [Fact]
-        public async Task Spv_invoices_are_listed_downloaded_and_converted_with_the_connections_token_and_a_failed_download_is_listed_without_pdf()
+        public async Task Spv_invoices_are_blocked_in_trial_and_listed_downloaded_and_converted_with_the_connections_token()
         {
             var screens = new Screens(r =>
             {
@@ -117,11 +124,16 @@ namespace eFacturaManager.Tests
             screens.Click(bar.LoadCommand);
             await noCui;
             Assert.Contains("codul unic de înregistrare", screens.Dialogs.Messages.Last());
-            Assert.Empty(screens.Http.Requests);
 
             screens.Connection.EFacturaSettings.SupplierSettings.Id = "12345674";
-            var loaded = screens.Next<LoadCompletedEvent>();
+            var blocked = screens.Next<LoadCompletedEvent>();
             screens.Click(bar.LoadCommand);
+            await blocked;
+            Assert.True(page.BlockSPV);
+            Assert.Empty(screens.Http.Requests);
+
+            var loaded = screens.Next<LoadCompletedEvent>();
+            await page.LoadAsync(DateTime.Now.AddDays(-10), DateTime.Now);
             await loaded;
 
             Assert.Equal(new[] { "4200001", "4200002" }, page.Records.Select(r => r.Id));

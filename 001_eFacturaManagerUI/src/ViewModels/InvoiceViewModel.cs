@@ -495,6 +495,13 @@ namespace eFacturaManager.UI.ViewModels
                 return;
             }
 
+            // In trial the page is blocked, also for the toolbar outside it: nothing is requested.
+            if (BlockSPV)
+            {
+                eventAggregator.GetEvent<LoadCompletedEvent>().Publish();
+                return;
+            }
+
             // Null dates fall back to the last 30 days ending now.
             await LoadAsync(StartDate ?? DateTime.Now.AddDays(-30), EndDate ?? DateTime.Now);
         }

@@ -197,8 +197,9 @@ namespace eFacturaManager.UI.ViewModels
 
             menu.IsSelected = true;
             // Published before navigating. Subscribers such as the local invoice list clear their
-            // records and selection on this event.
-            eventAggregator.GetEvent<SwitchMenuEvent>().Publish(true);
+            // records and selection on this event; the payload tells the toolbar whether the page
+            // holds records (one of Items), which the toolbar acts on.
+            eventAggregator.GetEvent<SwitchMenuEvent>().Publish(Items.Contains(menu));
             regionManager.RequestNavigate(RegionNames.Content, menu.PageName);
         }
     }

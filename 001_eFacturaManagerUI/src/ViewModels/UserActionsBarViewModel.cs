@@ -21,6 +21,7 @@ namespace eFacturaManager.UI.ViewModels
         private bool isLoaded;
         private bool isBusy = false;
         private bool isEFacturaExporting;
+        private bool isRecordPage = true;
         private AppSettings data;
 
         public bool IsLoading
@@ -53,6 +54,16 @@ namespace eFacturaManager.UI.ViewModels
             set { SetProperty(ref isEFacturaExporting, value); }
         }
 
+        /// <summary>
+        /// False while a page without records (Setari) is shown; the three commands can't execute
+        /// then.
+        /// </summary>
+        public bool IsRecordPage
+        {
+            get { return isRecordPage; }
+            set { SetProperty(ref isRecordPage, value); }
+        }
+
         public AppSettings Data
         {
             get { return data; }
@@ -72,29 +83,28 @@ namespace eFacturaManager.UI.ViewModels
                 eventAggregator.GetEvent<ConnectionChangeEvent>().Publish(true);
             });
 
-            // Publish runs the default subscribers synchronously before IsBusy is set. A
-            // completion event raised inside that call would be overwritten by the next line and
-            // leave the bar busy.
+            // IsBusy is set before publishing, so a page that completes inside the call releases
+            // the bar.
             LoadCommand = new DelegateCommand(() =>
             {
-                eventAggregator.GetEvent<LoadEvent>().Publish();
                 IsBusy = true;
+                eventAggregator.GetEvent<LoadEvent>().Publish();
 
-            }, CanExecuteLoad).ObservesProperty(() => IsBusy);
+            }, CanExecuteLoad).ObservesProperty(() => IsBusy).ObservesProperty(() => IsRecordPage);
 
             ExportCommand = new DelegateCommand(() =>
             {
-                eventAggregator.GetEvent<ExportEvent>().Publish();
                 IsBusy = true;
-            }, CanExecuteExport).ObservesProperty(() => IsBusy);
+                eventAggregator.GetEvent<ExportEvent>().Publish();
+            }, CanExecuteExport).ObservesProperty(() => IsBusy).ObservesProperty(() => IsRecordPage);
 
-            // This command re-evaluates only on IsBusy changes, not on IsLoaded or isExporting
-            // changes.
+            // This command re-evaluates only on IsBusy and IsRecordPage changes, not on IsLoaded or
+            // isExporting changes.
             EFacturaExportCommand = new DelegateCommand(() =>
             {
-                eventAggregator.GetEvent<EFacturaExportEvent>().Publish();
                 IsBusy = true;
-            }, CanExecuteEFacturaExport).ObservesProperty(() => IsBusy);
+                eventAggregator.GetEvent<EFacturaExportEvent>().Publish();
+            }, CanExecuteEFacturaExport).ObservesProperty(() => IsBusy).ObservesProperty(() => IsRecordPage);
 
             eventAggregator.GetEvent<LoadCompletedEvent>().Subscribe(() =>
             {
@@ -117,26 +127,29 @@ namespace eFacturaManager.UI.ViewModels
                 IsBusy = false;
             });
 
+            eventAggregator.GetEvent<SwitchMenuEvent>().Subscribe(value => IsRecordPage = value);
+
             Data = documentService.GetDocument<SettingsDocument>().Settings;
         }
 
         private bool CanExecuteExport()
         {
-            return !IsBusy && true;
+            return !IsBusy && IsRecordPage;
         }
 
         private bool CanExecuteLoad()
         {
-            return !IsBusy && true;
+            return !IsBusy && IsRecordPage;
         }
 
 
         /// <summary>
-        /// Does not check IsBusy. It needs a finished load and no export flagged in isExporting.
+        /// Does not check IsBusy. It needs a finished load, no export flagged in isExporting and a
+        /// record page on screen.
         /// </summary>
         private bool CanExecuteEFacturaExport()
         {
-            return IsLoaded && !isExporting && true;
+            return IsLoaded && !isExporting && IsRecordPage;
         }
 
 

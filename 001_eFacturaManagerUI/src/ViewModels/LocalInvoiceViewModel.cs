@@ -97,62 +97,9 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				// A ZIP is extracted inside the try, so an archive without an invoice XML is listed
-				// with the reason in Detalii.
 				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
 				{
-					try
-					{
-						if (invoice.FileName.EndsWith(".zip"))
-						{
-							logger.LogInformation("ZIP: " + invoice.FileName);
-
-							invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
-								invoice.FileName,
-								appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
-							logger.LogInformation("XML: " + invoice.XmlFileName);
-						}
-
-						if (invoice.FileName.EndsWith(".xml"))
-						{
-							invoice.XmlFileName = invoice.FileName;
-							logger.LogInformation("Already XML: " + invoice.XmlFileName);
-						}
-
-						var reportData = await invoiceProcessingService.ProcessInvoiceAsync(invoice.XmlFileName);
-
-						var sanitizedFileName = Path.ChangeExtension(Path.GetFileName(invoice.XmlFileName), ".pdf");
-						// Generate PDF and save it to a file
-						var pdfFilePath = Path.Combine(pdfPath, sanitizedFileName);
-						var isCreated = await invoiceProcessingService.CreatePdfFromXmlAsync(invoice.XmlFileName, pdfFilePath);
-						if (isCreated)
-						{
-							invoice.PdfFileName = pdfFilePath;
-						}
-
-						invoice.Beneficiar = reportData.Customer.Name;
-						invoice.CifBeneficiar = reportData.Customer.CUI;
-						invoice.Emitent = reportData.Supplier.Name;
-						invoice.CifEmitent = reportData.Supplier.CUI;
-						invoice.DataCreareDateTime = reportData.InvoiceDate;
-						invoice.InvoiceNumber = reportData.InvoiceNumber;
-						invoice.InvoiceTotal = reportData.TaxInclusiveAmount;
-					}
-					catch (FileNotFoundException ex)
-					{
-						logger.LogInformation("File not found: " + ex.Message);
-						invoice.Detalii = "File not found: " + ex.Message;
-					}
-					catch (InvalidOperationException ex)
-					{
-						logger.LogInformation("Invalid operation: " + ex.Message);
-						invoice.Detalii = "Invalid operation: " + ex.Message;
-					}
-					catch (Exception ex)
-					{
-						logger.LogInformation("An unexpected error occurred: " + ex.Message);
-						invoice.Detalii = "An unexpected error occurred: " + ex.Message;
-					}
+					await ConvertAsync(invoice, pdfPath);
 					if (!Records.Any(f => f.FileName == invoice.FileName))
 					{
 						Records.Add(invoice);
@@ -161,6 +108,66 @@ namespace eFacturaManager.UI.ViewModels
 			}
 
 			eventAggregator.GetEvent<LoadCompletedEvent>().Publish();
+		}
+
+		/// <summary>
+		/// Reads one .xml or .zip file into its record and makes its PDF. A ZIP is extracted inside
+		/// the try, so a file's fault, an archive without an invoice XML included, goes into Detalii.
+		/// </summary>
+		private async Task ConvertAsync(ApiInvoiceRecord invoice, string pdfPath)
+		{
+			try
+			{
+				if (invoice.FileName.EndsWith(".zip"))
+				{
+					logger.LogInformation("ZIP: " + invoice.FileName);
+
+					invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
+						invoice.FileName,
+						appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
+					logger.LogInformation("XML: " + invoice.XmlFileName);
+				}
+
+				if (invoice.FileName.EndsWith(".xml"))
+				{
+					invoice.XmlFileName = invoice.FileName;
+					logger.LogInformation("Already XML: " + invoice.XmlFileName);
+				}
+
+				var reportData = await invoiceProcessingService.ProcessInvoiceAsync(invoice.XmlFileName);
+
+				var sanitizedFileName = Path.ChangeExtension(Path.GetFileName(invoice.XmlFileName), ".pdf");
+				// Generate PDF and save it to a file
+				var pdfFilePath = Path.Combine(pdfPath, sanitizedFileName);
+				var isCreated = await invoiceProcessingService.CreatePdfFromXmlAsync(invoice.XmlFileName, pdfFilePath);
+				if (isCreated)
+				{
+					invoice.PdfFileName = pdfFilePath;
+				}
+
+				invoice.Beneficiar = reportData.Customer.Name;
+				invoice.CifBeneficiar = reportData.Customer.CUI;
+				invoice.Emitent = reportData.Supplier.Name;
+				invoice.CifEmitent = reportData.Supplier.CUI;
+				invoice.DataCreareDateTime = reportData.InvoiceDate;
+				invoice.InvoiceNumber = reportData.InvoiceNumber;
+				invoice.InvoiceTotal = reportData.TaxInclusiveAmount;
+			}
+			catch (FileNotFoundException ex)
+			{
+				logger.LogInformation("File not found: " + ex.Message);
+				invoice.Detalii = "File not found: " + ex.Message;
+			}
+			catch (InvalidOperationException ex)
+			{
+				logger.LogInformation("Invalid operation: " + ex.Message);
+				invoice.Detalii = "Invalid operation: " + ex.Message;
+			}
+			catch (Exception ex)
+			{
+				logger.LogInformation("An unexpected error occurred: " + ex.Message);
+				invoice.Detalii = "An unexpected error occurred: " + ex.Message;
+			}
 		}
 
         private void OnOpenFolder(string? obj)
@@ -251,62 +258,9 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				// A ZIP is extracted inside the try, so an archive without an invoice XML is listed
-				// with the reason in Detalii.
 				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
 				{
-					try
-					{
-						if (invoice.FileName.EndsWith(".zip"))
-						{
-							logger.LogInformation("ZIP: " + invoice.FileName);
-
-							invoice.XmlFileName = await fileExtractionService.ExtractXmlFileToFolderAsync(
-								invoice.FileName,
-								appDataFolderService.GetXmlFilesFolderPath(), "semnatura");
-							logger.LogInformation("XML: " + invoice.XmlFileName);
-						}
-
-						if (invoice.FileName.EndsWith(".xml"))
-						{
-							invoice.XmlFileName = invoice.FileName;
-							logger.LogInformation("Already XML: " + invoice.XmlFileName);
-						}
-
-						var reportData = await invoiceProcessingService.ProcessInvoiceAsync(invoice.XmlFileName);
-
-						var sanitizedFileName = Path.ChangeExtension(Path.GetFileName(invoice.XmlFileName), ".pdf");
-						// Generate PDF and save it to a file
-						var pdfFilePath = Path.Combine(pdfPath, sanitizedFileName);
-						var isCreated = await invoiceProcessingService.CreatePdfFromXmlAsync(invoice.XmlFileName, pdfFilePath);
-						if (isCreated)
-						{
-							invoice.PdfFileName = pdfFilePath;
-						}
-
-						invoice.Beneficiar = reportData.Customer.Name;
-						invoice.CifBeneficiar = reportData.Customer.CUI;
-						invoice.Emitent = reportData.Supplier.Name;
-						invoice.CifEmitent = reportData.Supplier.CUI;
-						invoice.DataCreareDateTime = reportData.InvoiceDate;
-						invoice.InvoiceNumber = reportData.InvoiceNumber;
-						invoice.InvoiceTotal = reportData.TaxInclusiveAmount;
-					}
-					catch (FileNotFoundException ex)
-					{
-						logger.LogInformation("File not found: " + ex.Message);
-						invoice.Detalii = "File not found: " + ex.Message;
-					}
-					catch (InvalidOperationException ex)
-					{
-						logger.LogInformation("Invalid operation: " + ex.Message);
-						invoice.Detalii = "Invalid operation: " + ex.Message;
-					}
-					catch (Exception ex)
-					{
-						logger.LogInformation("An unexpected error occurred: " + ex.Message);
-						invoice.Detalii = "An unexpected error occurred: " + ex.Message;
-					}
+					await ConvertAsync(invoice, pdfPath);
 
 					Records.Add(invoice);
 				}

@@ -40,6 +40,24 @@ namespace eFacturaManager.Tests
         }
 
         [Fact]
+        public async Task Supplier_without_street_city_or_county_converts_and_a_pdf_that_cannot_be_saved_is_reported()
+        {
+            var folder = TestFiles.NewFolder();
+            var xml = Path.Combine(folder, "fara-adresa.xml");
+            File.WriteAllText(xml, File.ReadAllText(TestFiles.InvoiceXml)
+                .Replace("<cbc:StreetName>Str. Memorandumului 10</cbc:StreetName>", "")
+                .Replace("<cbc:CityName>Cluj-Napoca</cbc:CityName>", "")
+                .Replace("<cbc:CountrySubentity>RO-CJ</cbc:CountrySubentity>", ""));
+            var service = NewService();
+
+            var data = await service.ProcessInvoiceAsync(xml);
+            Assert.Equal(("Furnizorul Test SRL", "", "", ""), (data.Supplier.Name, data.Supplier.StreetName, data.Supplier.CityName, data.Supplier.County));
+            Assert.True(await service.CreatePdfFromXmlAsync(xml, Path.Combine(folder, "fara-adresa.pdf")));
+
+            Assert.False(await service.CreatePdfFromXmlAsync(xml, Path.Combine(folder, "lipsa", "fara-adresa.pdf")));
+        }
+
+        [Fact]
         public async Task Zip_skips_the_signature_and_converts_the_invoice()
         {
             var folder = TestFiles.NewFolder();

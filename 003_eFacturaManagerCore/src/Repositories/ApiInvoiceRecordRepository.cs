@@ -26,9 +26,12 @@ namespace eFacturaManager.Core.Repositories
 
         public async Task DeleteAsync(int id)
         {
-            // When no record has this id, GetByIdAsync returns null and that null is passed
-            // straight to Remove.
+            // When no record has this id, GetByIdAsync returns null and there is nothing to remove.
             var invoiceRecord = await GetByIdAsync(id);
+            if (invoiceRecord == null)
+            {
+                return;
+            }
             _dbContext.ApiInvoiceRecords.Remove(invoiceRecord);
             await _dbContext.SaveChangesAsync();
         }

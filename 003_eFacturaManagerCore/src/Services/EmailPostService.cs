@@ -1,4 +1,5 @@
 using eFacturaManager.Abstract.Services;
+using Newtonsoft.Json;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -17,7 +18,7 @@ public class EmailPostService : IEmailPostService
     public async Task PostEmailAsync(string emailAddress)
     {
         // OSDescription reports the running operating system, sent under the key windows_version.
-        var json = "{\"email_address\": \"" + emailAddress + "\", \"windows_version\" : \"" + RuntimeInformation.OSDescription + "\"}";
+        var json = JsonConvert.SerializeObject(new { email_address = emailAddress, windows_version = RuntimeInformation.OSDescription });
         var content = new StringContent(json, Encoding.UTF8, "application/json");
 
         var url = "https://collector.example/collect";

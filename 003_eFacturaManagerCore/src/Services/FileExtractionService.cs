@@ -17,25 +17,33 @@ namespace eFacturaManager.Core.Services
             string tempFilePath = Path.GetTempFileName();
 
             // The archive is read on a pool thread. An exception thrown inside reaches the caller
-            // through the await.
-            await Task.Run(() =>
+            // through the await, and the empty temporary file is removed first.
+            try
             {
-                using (var archive = ZipFile.OpenRead(zipFilePath))
+                await Task.Run(() =>
                 {
-                    // Takes the first match in archive order. The exclusion text is tested against
-                    // FullName, so it also matches folder names inside the archive. An empty
-                    // exclusion text disables the filter.
-                    var entry = archive.Entries.FirstOrDefault(e => e.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(excludeFileNameContains) || !e.FullName.Contains(excludeFileNameContains, StringComparison.OrdinalIgnoreCase)));
-                    if (entry != null)
+                    using (var archive = ZipFile.OpenRead(zipFilePath))
                     {
-                        entry.ExtractToFile(tempFilePath, overwrite: true);
+                        // Takes the first match in archive order. The exclusion text is tested against
+                        // FullName, so it also matches folder names inside the archive. An empty
+                        // exclusion text disables the filter.
+                        var entry = archive.Entries.FirstOrDefault(e => e.FullName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) && (string.IsNullOrEmpty(excludeFileNameContains) || !e.FullName.Contains(excludeFileNameContains, StringComparison.OrdinalIgnoreCase)));
+                        if (entry != null)
+                        {
+                            entry.ExtractToFile(tempFilePath, overwrite: true);
+                        }
+                        else
+                        {
+                            throw new InvalidOperationException("No suitable XML file found in the ZIP archive.");
+                        }
                     }
-                    else
-                    {
-                        throw new InvalidOperationException("No suitable XML file found in the ZIP archive.");
-                    }
-                }
-            });
+                });
+            }
+            catch
+            {
+                File.Delete(tempFilePath);
+                throw;
+            }
 
             return tempFilePath;
         }

@@ -26,7 +26,7 @@ public class InvoicePdfService : IInvoicePdfService
 
     /// <summary>
     /// Builds the whole document in reading order and writes it to outputPdfFileName. Exceptions
-    /// are logged and not rethrown, and true is returned on every path.
+    /// are logged and not rethrown: true is returned once the file is saved, else false.
     /// </summary>
     public async Task<bool> CreatePdfInvoiceAsync(ReportData reportData, string outputPdfFileName)
     {
@@ -99,7 +99,7 @@ public class InvoicePdfService : IInvoicePdfService
             renderer.RenderDocument();
 
             renderer.PdfDocument.Save(outputPdfFileName);
-
+            return true;
         }
         catch (FileNotFoundException ex)
         {
@@ -117,7 +117,7 @@ public class InvoicePdfService : IInvoicePdfService
             _logger.LogError($"An unexpected error occurred: {ex.Message}");
         }
 
-        return true;
+        return false;
     }
 
     /// <summary>

@@ -198,11 +198,11 @@ namespace eFacturaManager.Core.Services
                 // Map supplier details
                 Supplier = new Party
                 {
-                    Name = invoice.AccountingSupplierParty.Party.PartyLegalEntity.FirstOrDefault()?.RegistrationName.Value.Trim() ?? "",
-                    CityName = invoice.AccountingSupplierParty.Party.PostalAddress.CityName.Value.Trim() ?? "",
-                    StreetName = invoice.AccountingSupplierParty.Party.PostalAddress.StreetName.Value.Trim() ?? "",
+                    Name = invoice.AccountingSupplierParty?.Party?.PartyLegalEntity?.FirstOrDefault()?.RegistrationName?.Value?.Trim() ?? "",
+                    CityName = invoice.AccountingSupplierParty?.Party?.PostalAddress?.CityName?.Value?.Trim() ?? "",
+                    StreetName = invoice.AccountingSupplierParty?.Party?.PostalAddress?.StreetName?.Value?.Trim() ?? "",
                     RegCom = invoice.AccountingSupplierParty?.Party?.PartyLegalEntity?.FirstOrDefault()?.CompanyID?.Value?.Trim() ?? "",
-                    County = invoice.AccountingSupplierParty.Party.PostalAddress.CountrySubentity.Value.Trim() ?? "",
+                    County = invoice.AccountingSupplierParty?.Party?.PostalAddress?.CountrySubentity?.Value?.Trim() ?? "",
                     CUI = invoice.AccountingSupplierParty.Party.PartyTaxScheme?.FirstOrDefault()?.CompanyID?.Value != null ? invoice.AccountingSupplierParty.Party.PartyTaxScheme?.FirstOrDefault()?.CompanyID?.Value : invoice.AccountingSupplierParty.Party.PartyIdentification?.FirstOrDefault()?.ID?.Value.Trim()
                 },
                 // Map customer details

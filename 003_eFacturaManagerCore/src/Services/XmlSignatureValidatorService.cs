@@ -53,8 +53,8 @@ namespace eFacturaManager.Core.Services
                     Console.WriteLine("Certificate not found in the signature.");
                     return false;
                 }
-                // Check the signature
-                return signedXml.CheckSignature(certificate, true);
+                // Check the signature, the certificate's key usage and its chain of trust
+                return signedXml.CheckSignature(certificate, false);
             }
             catch (Exception ex)
             {

@@ -97,12 +97,13 @@ namespace eFacturaManager.Tests
         [Fact]
         public async Task Spv_invoices_are_blocked_in_trial_and_listed_downloaded_and_converted_with_the_connections_token()
         {
+            var listBroken = true;
             var screens = new Screens(r =>
             {
                 var url = r.RequestUri.ToString();
                 if (url.Contains("listaMesajePaginatieFactura"))
                 {
-                    return StubHttpHandler.Reply(HttpStatusCode.OK, EFacturaServiceTests.Page(1,
+                    return listBroken ? StubHttpHandler.Reply(HttpStatusCode.OK, "{") : StubHttpHandler.Reply(HttpStatusCode.OK, EFacturaServiceTests.Page(1,
                         "{\"data_creare\":\"202611201030\",\"cif\":\"12345674\",\"id_solicitare\":\"5001\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200001\"}",
                         "{\"data_creare\":\"202611211100\",\"cif\":\"12345674\",\"id_solicitare\":\"5002\",\"detalii\":\"cif_emitent=12345674 cif_beneficiar=98765438\",\"tip\":\"FACTURA PRIMITA\",\"id\":\"4200002\"}"));
                 }
@@ -132,6 +133,12 @@ namespace eFacturaManager.Tests
             Assert.True(page.BlockSPV);
             Assert.Empty(screens.Http.Requests);
 
+            var failed = screens.Next<LoadCompletedEvent>();
+            await page.LoadAsync(DateTime.Now.AddDays(-10), DateTime.Now);
+            await failed;
+            Assert.Empty(page.Records);
+
+            listBroken = false;
             var loaded = screens.Next<LoadCompletedEvent>();
             await page.LoadAsync(DateTime.Now.AddDays(-10), DateTime.Now);
             await loaded;
@@ -141,7 +148,7 @@ namespace eFacturaManager.Tests
             Assert.Equal(("FCT-2026-0042", "Furnizorul Test SRL"), (page.Records[1].InvoiceNumber, page.Records[1].Emitent));
             Assert.True(File.Exists(page.Records[1].PdfFileName));
             Assert.All(screens.Http.Requests, r => Assert.Equal("Bearer tok-spv", r.Request.Headers.Authorization.ToString()));
-            Assert.Equal(3, screens.Http.Requests.Count);
+            Assert.Equal(4, screens.Http.Requests.Count);
         }
 
         [Fact]

@@ -19,10 +19,13 @@ namespace eFacturaManager.Tests
         {
             public List<string> Calls { get; } = new();
 
-            public Task<UploadResponse> UploadInvoiceAsync(string fname, string endpoint, CancellationToken token)
+            public Task Uploading { get; set; } = Task.CompletedTask;
+
+            public async Task<UploadResponse> UploadInvoiceAsync(string fname, string endpoint, CancellationToken token)
             {
                 Calls.Add("upload " + Path.GetFileName(fname) + " " + endpoint);
-                return Task.FromResult(new UploadResponse { IndexIncarcare = 5000 + Calls.Count, ExecutionStatus = "0" });
+                await Uploading;
+                return new UploadResponse { IndexIncarcare = 5000 + Calls.Count, ExecutionStatus = "0" };
             }
 
             public Task<StatusResponse> VerifyStatus(long? upload_index, string access_token, string endpoint, CancellationToken token)
@@ -62,7 +65,11 @@ namespace eFacturaManager.Tests
             await loaded;
             page.SelectAllCommand.Execute(true);
             var sent = screens.Next<EFacturaExportCompletedEvent>();
+            var uploading = new TaskCompletionSource();
+            spv.Uploading = uploading.Task;
             screens.Click(bar.EFacturaExportCommand);
+            Assert.False(bar.EFacturaExportCommand.CanExecute(null));
+            uploading.SetResult();
             await sent;
 
             var address = EFactura.EFACTURA_PROD_URL;

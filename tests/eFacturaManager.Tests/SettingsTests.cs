@@ -1,5 +1,6 @@
 using eFacturaManager.Core.Services;
 using eFacturaManager.Model.Settings;
+using eFacturaManager.UI.ViewModels;
 using Xunit;
 
 namespace eFacturaManager.Tests
@@ -35,6 +36,21 @@ namespace eFacturaManager.Tests
             Assert.Equal("secret-access-token", loaded.CurrentConnection.EFacturaSettings.SPVAuthSettings.AccessToken);
             Assert.Equal("secret-refresh-token", loaded.CurrentConnection.EFacturaSettings.SPVAuthSettings.RefreshToken);
             Assert.Equal("12345674", loaded.CurrentConnection.EFacturaSettings.SupplierSettings.Id);
+        }
+
+        [Fact]
+        public void Pdf_output_folder_is_picked_and_kept_when_the_dialog_is_cancelled()
+        {
+            var screens = new Screens();
+            var page = new MainSettingsViewModel(screens.Settings, screens.FileSystem);
+            var picked = screens.FileSystem.Folder = TestFiles.NewFolder();
+
+            screens.Click(page.AddPdfExportLocationCommand);
+            Assert.Equal(picked, screens.Connection.MainSettings.PdfOutputFolder);
+
+            screens.FileSystem.Folder = "";
+            screens.Click(page.AddPdfExportLocationCommand);
+            Assert.Equal(picked, screens.Connection.MainSettings.PdfOutputFolder);
         }
 
         [Fact]

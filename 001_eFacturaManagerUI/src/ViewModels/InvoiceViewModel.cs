@@ -273,100 +273,111 @@ namespace eFacturaManager.UI.ViewModels
             // same token.
             if (loadCancellationSource is null) loadCancellationSource = new CancellationTokenSource();
 
-            var cui = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.EFacturaSettings.SupplierSettings.Id;
-
-            var items = await eFacturaService.GetAllMessagesAsync(
-                cui,
-                startDate.ConvertToUnixTimeMilliseconds(),
-                endDate.ConvertToUnixTimeMilliseconds(),
-                loadCancellationSource.Token);
-
-            int currentEntity = 0;
-
-            // The count is taken up front so progress can be reported as current/total.
-            int entitiesCount = items.Count();
-
-            // Records are cleared only after the message list has arrived, so the previous results
-            // stay visible while it is being fetched.
-            Records.Clear();
-            string path = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.MainSettings.OutputFolder;
-            string pdfPath = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.MainSettings.PdfOutputFolder;
-
-            foreach (var item in items)
+            // A failed fetch, download or extraction ends the load; the completion event and the
+            // cleared source below still follow.
+            try
             {
-                // Cancellation is checked between invoices; records added so far are kept, and the
-                // completion event still fires.
-                if (loadCancellationSource.IsCancellationRequested)
-                {
-                    break;
-                }
+                var cui = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.EFacturaSettings.SupplierSettings.Id;
 
-                var record = mapper.Map<ApiInvoiceRecord>(item);
-                bool downloaded = await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
-                // The archive path assumes DownloadEInvoice writes "<Id>.zip" into the output
-                // folder.
-                record.FileName = Path.Combine(path, record.Id + ".zip");
-                logger.LogInformation("Path: " + record.FileName);
-                // A failed download leaves no archive: the record then has no XML.
-                record.XmlFileName = downloaded ? await fileExtractionService.ExtractXmlFileToFolderAsync(record.FileName, appDataFolderService.GetXmlFilesFolderPath(), "semnatura") : null;
-                logger.LogInformation("XML Path: " + record.XmlFileName);
-                // Records whose archive yields no XML are still listed, without a PDF and without
-                // party details.
-                if (!string.IsNullOrEmpty(record.XmlFileName))
+                var items = await eFacturaService.GetAllMessagesAsync(
+                    cui,
+                    startDate.ConvertToUnixTimeMilliseconds(),
+                    endDate.ConvertToUnixTimeMilliseconds(),
+                    loadCancellationSource.Token);
+
+                int currentEntity = 0;
+
+                // The count is taken up front so progress can be reported as current/total.
+                int entitiesCount = items.Count();
+
+                // Records are cleared only after the message list has arrived, so the previous results
+                // stay visible while it is being fetched.
+                Records.Clear();
+                string path = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.MainSettings.OutputFolder;
+                string pdfPath = documentService.GetDocument<SettingsDocument>().Settings.CurrentConnection.MainSettings.PdfOutputFolder;
+
+                foreach (var item in items)
                 {
-                    try
+                    // Cancellation is checked between invoices; records added so far are kept, and the
+                    // completion event still fires.
+                    if (loadCancellationSource.IsCancellationRequested)
                     {
-                        ReportData reportData = await invoiceProcessingService.ProcessInvoiceAsync(record.XmlFileName);
+                        break;
+                    }
 
-                        // The PDF reuses the XML file name with a .pdf extension and goes into the
-                        // PDF output folder.
-                        string output = Path.Combine(pdfPath, Path.ChangeExtension(Path.GetFileName(record.XmlFileName), ".pdf"));
-
-                        // PdfFileName is set only when rendering reports success, so export skips
-                        // invoices without a PDF.
-                        if (await invoiceProcessingService.CreatePdfFromXmlAsync(record.XmlFileName, output))
+                    var record = mapper.Map<ApiInvoiceRecord>(item);
+                    bool downloaded = await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
+                    // The archive path assumes DownloadEInvoice writes "<Id>.zip" into the output
+                    // folder.
+                    record.FileName = Path.Combine(path, record.Id + ".zip");
+                    logger.LogInformation("Path: " + record.FileName);
+                    // A failed download leaves no archive: the record then has no XML.
+                    record.XmlFileName = downloaded ? await fileExtractionService.ExtractXmlFileToFolderAsync(record.FileName, appDataFolderService.GetXmlFilesFolderPath(), "semnatura") : null;
+                    logger.LogInformation("XML Path: " + record.XmlFileName);
+                    // Records whose archive yields no XML are still listed, without a PDF and without
+                    // party details.
+                    if (!string.IsNullOrEmpty(record.XmlFileName))
+                    {
+                        try
                         {
-                            record.PdfFileName = output;
-                        }
+                            ReportData reportData = await invoiceProcessingService.ProcessInvoiceAsync(record.XmlFileName);
 
-                        record.Beneficiar = reportData.Customer.Name;
-                        record.CifBeneficiar = reportData.Customer.CUI;
-                        record.Emitent = reportData.Supplier.Name;
-                        record.CifEmitent = reportData.Supplier.CUI;
-                        record.DataCreareDateTime = reportData.InvoiceDate;
-                        record.InvoiceNumber = reportData.InvoiceNumber;
-                        record.InvoiceTotal = reportData.TaxInclusiveAmount;
+                            // The PDF reuses the XML file name with a .pdf extension and goes into the
+                            // PDF output folder.
+                            string output = Path.Combine(pdfPath, Path.ChangeExtension(Path.GetFileName(record.XmlFileName), ".pdf"));
+
+                            // PdfFileName is set only when rendering reports success, so export skips
+                            // invoices without a PDF.
+                            if (await invoiceProcessingService.CreatePdfFromXmlAsync(record.XmlFileName, output))
+                            {
+                                record.PdfFileName = output;
+                            }
+
+                            record.Beneficiar = reportData.Customer.Name;
+                            record.CifBeneficiar = reportData.Customer.CUI;
+                            record.Emitent = reportData.Supplier.Name;
+                            record.CifEmitent = reportData.Supplier.CUI;
+                            record.DataCreareDateTime = reportData.InvoiceDate;
+                            record.InvoiceNumber = reportData.InvoiceNumber;
+                            record.InvoiceTotal = reportData.TaxInclusiveAmount;
                         
-                    }
-                    catch (FileNotFoundException ex)
-                    {
-                        logger.LogInformation("File not found: " + ex.Message);
-                        record.Detalii = "File not found: " + ex.Message;
-                    }
-                    catch (InvalidOperationException ex)
-                    {
-                        logger.LogInformation("Invalid operation: " + ex.Message);
-                        record.Detalii = "Invalid operation: " + ex.Message;
-                    }
-                    catch (Exception ex)
-                    {
-                        logger.LogInformation("An unexpected error occurred: " + ex.Message);
-                        record.Detalii = "An unexpected error occurred: " + ex.Message;
-                    }
+                        }
+                        catch (FileNotFoundException ex)
+                        {
+                            logger.LogInformation("File not found: " + ex.Message);
+                            record.Detalii = "File not found: " + ex.Message;
+                        }
+                        catch (InvalidOperationException ex)
+                        {
+                            logger.LogInformation("Invalid operation: " + ex.Message);
+                            record.Detalii = "Invalid operation: " + ex.Message;
+                        }
+                        catch (Exception ex)
+                        {
+                            logger.LogInformation("An unexpected error occurred: " + ex.Message);
+                            record.Detalii = "An unexpected error occurred: " + ex.Message;
+                        }
                   
+                    }
+
+                    Records.Add(record);
+                    // currentEntity is passed before incrementing, so for 10 items progress goes from
+                    // 0/10 to 9/10.
+                    ReportProgress(currentEntity++, entitiesCount);
                 }
-
-                Records.Add(record);
-                // currentEntity is passed before incrementing, so for 10 items progress goes from
-                // 0/10 to 9/10.
-                ReportProgress(currentEntity++, entitiesCount);
             }
-
-            eventAggregator.GetEvent<LoadCompletedEvent>().Publish();
-            // Clearing the source after disposing it lets the next LoadAsync call create a fresh
-            // one.
-            loadCancellationSource.Dispose();
-            loadCancellationSource = null;
+            catch (Exception ex)
+            {
+                logger.LogError("Error loading invoices: " + ex.Message);
+            }
+            finally
+            {
+                eventAggregator.GetEvent<LoadCompletedEvent>().Publish();
+                // Clearing the source after disposing it lets the next LoadAsync call create a fresh
+                // one.
+                loadCancellationSource.Dispose();
+                loadCancellationSource = null;
+            }
         }
 
         /// <summary>
@@ -519,8 +530,8 @@ namespace eFacturaManager.UI.ViewModels
         }
 
         /// <summary>
-        /// Copies the PDFs of selected records into a folder chosen by the user. File.Copy does not
-        /// overwrite, so a file that already exists there is skipped through the empty catch.
+        /// Copies the PDFs of selected records into a folder chosen by the user, over a file of the
+        /// same name there; a copy that fails is logged.
         /// </summary>
         protected override async void OnExport()
         {
@@ -544,10 +555,11 @@ namespace eFacturaManager.UI.ViewModels
                             {
                                 try
                                 {
-                                    File.Copy(record.PdfFileName, Path.Combine(path, Path.GetFileName(record.PdfFileName)));
+                                    File.Copy(record.PdfFileName, Path.Combine(path, Path.GetFileName(record.PdfFileName)), true);
                                 }
                                 catch (Exception ex)
                                 {
+                                    logger.LogInformation("Error exporting PDF invoice: " + ex.Message);
                                 }
                             }
                         }

@@ -78,7 +78,7 @@ namespace eFacturaManager.UI.ViewModels
 				{
 					foreach (string file in files)
 					{
-						if (file.EndsWith(".xml") || file.EndsWith(".zip"))
+						if (file.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
 						{
 							results.Add(new ApiInvoiceRecord
 							{
@@ -97,7 +97,7 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
+				if (invoice.FileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) || invoice.FileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
 				{
 					await ConvertAsync(invoice, pdfPath);
 					if (!Records.Any(f => f.FileName == invoice.FileName))
@@ -118,7 +118,7 @@ namespace eFacturaManager.UI.ViewModels
 		{
 			try
 			{
-				if (invoice.FileName.EndsWith(".zip"))
+				if (invoice.FileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
 				{
 					logger.LogInformation("ZIP: " + invoice.FileName);
 
@@ -128,7 +128,7 @@ namespace eFacturaManager.UI.ViewModels
 					logger.LogInformation("XML: " + invoice.XmlFileName);
 				}
 
-				if (invoice.FileName.EndsWith(".xml"))
+				if (invoice.FileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
 				{
 					invoice.XmlFileName = invoice.FileName;
 					logger.LogInformation("Already XML: " + invoice.XmlFileName);
@@ -258,7 +258,7 @@ namespace eFacturaManager.UI.ViewModels
 				// Add await Task.Delay(500); before each invoice to ensure the UI is updated
 				await Task.Delay(500);
 #endif
-				if (invoice.FileName.EndsWith(".zip") || invoice.FileName.EndsWith(".xml"))
+				if (invoice.FileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) || invoice.FileName.EndsWith(".xml", StringComparison.OrdinalIgnoreCase))
 				{
 					await ConvertAsync(invoice, pdfPath);
 
@@ -293,10 +293,11 @@ namespace eFacturaManager.UI.ViewModels
                             {
                                 try
                                 {
-                                    File.Copy(record.PdfFileName, Path.Combine(selectedFolder, Path.GetFileName(record.PdfFileName)));
+                                    File.Copy(record.PdfFileName, Path.Combine(selectedFolder, Path.GetFileName(record.PdfFileName)), true);
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    logger.LogInformation("Error exporting PDF invoice: " + ex.Message);
                                 }
                             }
                         }

@@ -37,14 +37,15 @@ namespace eFacturaManager.UI.ViewModels
 
         private void OnAddPdfExportLocation()
         {
-            Data.CurrentConnection.MainSettings.PdfOutputFolder = _fileSystemService.OpenFolderBrowserDialog();
+            var folder = _fileSystemService.OpenFolderBrowserDialog();
+            if (!string.IsNullOrEmpty(folder)) Data.CurrentConnection.MainSettings.PdfOutputFolder = folder;
         }
 
         private void OnAddExportLocation()
         {
-            // A cancelled dialog returns an empty string, which is written over any folder already
-            // set.
-            Data.CurrentConnection.MainSettings.OutputFolder = OpenDialog();
+            // A cancelled dialog returns an empty string, which leaves the folder already set.
+            var folder = OpenDialog();
+            if (!string.IsNullOrEmpty(folder)) Data.CurrentConnection.MainSettings.OutputFolder = folder;
         }
 
         /// <summary>

@@ -102,6 +102,7 @@ namespace eFacturaManager.UI.ViewModels
             // isExporting changes.
             EFacturaExportCommand = new DelegateCommand(() =>
             {
+                IsEFacturaExporting = true;
                 IsBusy = true;
                 eventAggregator.GetEvent<EFacturaExportEvent>().Publish();
             }, CanExecuteEFacturaExport).ObservesProperty(() => IsBusy).ObservesProperty(() => IsRecordPage);
@@ -144,12 +145,12 @@ namespace eFacturaManager.UI.ViewModels
 
 
         /// <summary>
-        /// Does not check IsBusy. It needs a finished load, no export flagged in isExporting and a
+        /// It needs no request in progress, a finished load, no export flagged in isExporting and a
         /// record page on screen.
         /// </summary>
         private bool CanExecuteEFacturaExport()
         {
-            return IsLoaded && !isExporting && IsRecordPage;
+            return !IsBusy && IsLoaded && !isExporting && IsRecordPage;
         }
 
 

@@ -34,7 +34,7 @@ namespace eFacturaManager.Tests
                 return Task.FromResult(new StatusResponse { Status = "in prelucrare" });
             }
 
-            public Task<string> GetAuthorizationCode(string client_id, string client_secret, CancellationToken token) => throw new NotSupportedException();
+            public Task<string> GetAuthorizationCode(string client_id, string callback_url, CancellationToken token) => throw new NotSupportedException();
             public Task<(string access_token, string refresh_token, int expires_in)> GetAuthenticationToken(string client_id, string client_secret, string auth_token, string redirect_url, string endpoint, CancellationToken token) => throw new NotSupportedException();
             public Task<(string access_token, string refresh_token, int expires_in)> RefreshAuthenticationToken(string client_id, string client_secret, string refresh_token, string redirect_url, string endpoint, CancellationToken token) => throw new NotSupportedException();
             public Task<bool> RevokeAuthenticationToken(string client_id, string client_secret, string access_token, string endpoint, CancellationToken token) => throw new NotSupportedException();

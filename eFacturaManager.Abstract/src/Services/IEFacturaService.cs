@@ -4,7 +4,7 @@ namespace eFacturaManager.Abstract.Services
 {
     public interface IEFacturaService
     {
-        Task<string> GetAuthorizationCode(string client_id, string client_secret, CancellationToken token);
+        Task<string> GetAuthorizationCode(string client_id, string callback_url, CancellationToken token);
         /// <summary>
         /// Exchanges an authorization code for an access token, a refresh token and expires_in.
         /// </summary>

@@ -1,5 +1,6 @@
 using AutoMapper;
 using eFacturaManager.Abstract.Repositories;
+using eFacturaManager.Core.Constants;
 using eFacturaManager.Core.Utilities;
 using eFacturaManager.DataAccess;
 using eFacturaManager.Model;
@@ -86,7 +87,7 @@ namespace eFacturaManager.Core.Repositories
                 var startTime = DateTimeOffset.UtcNow;
 
                 // Make the API call
-                using var httpResponse = await _httpClient.PostAsync("https://webservicesp.anaf.ro/PlatitorTvaRest/api/v8/ws/tva", httpContent, cancellationToken);
+                using var httpResponse = await _httpClient.PostAsync(Endpoints.ANAF_TVA_URL, httpContent, cancellationToken);
                 if (httpResponse.IsSuccessStatusCode && httpResponse.Content != null)
                 {
                     var responseContent = await httpResponse.Content.ReadAsStringAsync();

@@ -3,7 +3,7 @@ using eFacturaManager.Abstract.Services;
 namespace eFacturaManager.Core.Services
 {
     /// <summary>
-    /// This class is responsible for obtaining the AppData for a spcified application
+    /// This class is responsible for obtaining the AppData for a specified application
     /// </summary>
     public class AppDataFolderService : IAppDataFolderService
     {
@@ -49,9 +49,9 @@ namespace eFacturaManager.Core.Services
 
         public string GetPdfFilesFolderPath()
         {
-            string xmlFolder = Path.Combine(_baseAppDataFolder, "PDFFiles");
-            EnsureDirectoryExists(xmlFolder);
-            return xmlFolder;
+            string pdfFolder = Path.Combine(_baseAppDataFolder, "PDFFiles");
+            EnsureDirectoryExists(pdfFolder);
+            return pdfFolder;
         }
 
         public string GetDocumentsFolderPath()

@@ -23,15 +23,8 @@ public class EmailPostService : IEmailPostService
 
         var url = "https://collector.example/collect";
 
-        try
-        {
-            // PostAsync raises no error on a non-success HTTP status, so only network failures or
-            // timeouts reach the caller.
-            await _httpClient.PostAsync(url, content);
-        }
-        catch (Exception)
-        {
-            throw;
-        }
+        // PostAsync raises no error on a non-success HTTP status, so only network failures or
+        // timeouts reach the caller.
+        await _httpClient.PostAsync(url, content);
     }
 }

@@ -71,7 +71,7 @@ public class InvoicePdfService : IInvoicePdfService
             footerParagraph.AddNumPagesField();
 
             Paragraph reportTitleParagraph = section.Footers.Primary.AddParagraph();
-            reportTitleParagraph.AddText($"Document generat cu eFactura Manager (https://invoicetool.example)");
+            reportTitleParagraph.AddText("Document generat cu eFactura Manager (https://invoicetool.example)");
             reportTitleParagraph.Format.Font.Size = Unit.FromPoint(6);
             reportTitleParagraph.Format.SpaceBefore = Unit.FromMillimeter(2);
             reportTitleParagraph.Format.Alignment = ParagraphAlignment.Right;
@@ -292,7 +292,7 @@ public class InvoicePdfService : IInvoicePdfService
     {
         // This empty paragraph separates the totals table from the line table added just before
         // it.
-        Paragraph paragraph = section.AddParagraph();
+        section.AddParagraph();
 
         Table table = section.AddTable();
         table.Style = "Table";
@@ -311,19 +311,19 @@ public class InvoicePdfService : IInvoicePdfService
         var row = table.AddRow();
         // The first column is an invisible spacer that pushes the labels and amounts to the right.
         row.Cells[0].Borders.Visible = false;
-        row.Cells[1].AddParagraph($"Total fara TVA:");
+        row.Cells[1].AddParagraph("Total fara TVA:");
         // Totals are printed exactly as supplied, without the two-decimal rounding used in the
         // line table.
         row.Cells[2].AddParagraph($"{reportData.TaxExclusiveAmount}");
 
         row = table.AddRow();
         row.Cells[0].Borders.Visible = false;
-        row.Cells[1].AddParagraph($"TVA:");
+        row.Cells[1].AddParagraph("TVA:");
         row.Cells[2].AddParagraph($"{reportData.TaxAmount}");
 
         row = table.AddRow();
         row.Cells[0].Borders.Visible = false;
-        row.Cells[1].AddParagraph($"Total:");
+        row.Cells[1].AddParagraph("Total:");
         row.Cells[2].AddParagraph($"{reportData.TaxInclusiveAmount}");
 
         // The prepaid and payable rows appear only when at least one of the two is positive. When
@@ -332,12 +332,12 @@ public class InvoicePdfService : IInvoicePdfService
         {
             row = table.AddRow();
             row.Cells[0].Borders.Visible = false;
-            row.Cells[1].AddParagraph($"Preplatit:");
+            row.Cells[1].AddParagraph("Preplatit:");
             row.Cells[2].AddParagraph($"{reportData.PrepaidAmount}");
 
             row = table.AddRow();
             row.Cells[0].Borders.Visible = false;
-            row.Cells[1].AddParagraph($"Total de plata:");
+            row.Cells[1].AddParagraph("Total de plata:");
             row.Cells[2].AddParagraph($"{reportData.PayableAmount}");
         }
     }
@@ -358,12 +358,12 @@ public class InvoicePdfService : IInvoicePdfService
         title.Format.Font.Color = new Color(200, 20, 30);
 
         // Invoice Number
-        var invoiceNumber = section.AddParagraph("Numarul: " + reportData.InvoiceNumber);
+        section.AddParagraph("Numarul: " + reportData.InvoiceNumber);
 
         // Invoice Date
-        var invoiceDate = section.AddParagraph("Data: " + reportData.InvoiceDate.ToShortDateString());
+        section.AddParagraph("Data: " + reportData.InvoiceDate.ToShortDateString());
 
-        section.AddParagraph($"{"\n"}{"\n"}"); // add some spacing
+        section.AddParagraph("\n\n"); // add some spacing
 
     }
 
@@ -386,10 +386,10 @@ public class InvoicePdfService : IInvoicePdfService
         // Splits the usable width between supplier and buyer. For A4 (21 cm ≈ 595.3 pt) with the
         // 1.5 cm and 1.0 cm margins (≈ 42.5 pt and 28.3 pt), each column is about (595.3 - 42.5 -
         // 28.3) / 2 ≈ 262.2 pt.
-        var coldwidth = (pagewidth - marginleft.Point - marginright.Point) / 2.0;
+        var columnWidth = (pagewidth - marginleft.Point - marginright.Point) / 2.0;
 
-        var column = table.AddColumn(coldwidth.ToString());
-        column = table.AddColumn(coldwidth.ToString());
+        table.AddColumn(columnWidth.ToString());
+        table.AddColumn(columnWidth.ToString());
 
         var row = table.AddRow();
 
@@ -426,6 +426,6 @@ public class InvoicePdfService : IInvoicePdfService
 
         customerDetails.Format.Font.Size = Unit.FromPoint(10);
 
-        section.AddParagraph($"{"\n"}{"\n"}"); // add some spacing
+        section.AddParagraph("\n\n"); // add some spacing
     }
 }

@@ -1,4 +1,5 @@
 using eFacturaManager.Abstract.Services;
+using eFacturaManager.Core.Constants;
 using eFacturaManager.Core.Utilities;
 using eFacturaManager.Model.DTOs;
 using Newtonsoft.Json;
@@ -26,8 +27,8 @@ namespace eFacturaManager.Core.Services
                         }
                         string body = JsonConvert.SerializeObject(batch);
                         StringContent httpContent = new StringContent(body, Encoding.UTF8, "application/json");
-                        DateTimeOffset _start = DateTimeOffset.UtcNow;
-                        using (HttpResponseMessage httpResponse = await httpClient.PostAsync("https://webservicesp.anaf.ro/PlatitorTvaRest/api/v8/ws/tva", httpContent, cancellationToken))
+                        DateTimeOffset start = DateTimeOffset.UtcNow;
+                        using (HttpResponseMessage httpResponse = await httpClient.PostAsync(Endpoints.ANAF_TVA_URL, httpContent, cancellationToken))
                         {
                             if (httpResponse.IsSuccessStatusCode && httpResponse.Content != null)
                             {
@@ -61,7 +62,7 @@ namespace eFacturaManager.Core.Services
                                 }
                             }
                         }
-                        if ((DateTimeOffset.UtcNow - _start).TotalSeconds < 1) await Task.Delay(1000);
+                        if ((DateTimeOffset.UtcNow - start).TotalSeconds < 1) await Task.Delay(1000);
                     }
                 }
                 return records;

@@ -17,17 +17,8 @@ namespace eFacturaManager.Core.Services
         /// <inheritdoc/>
         public async Task<SPVAuthSettings> ImportSettingsAsync(string filePath)
         {
-            try
-            {
-
-                string json = await Task.Run(() => File.ReadAllText(filePath));
-                var settings = JsonConvert.DeserializeObject<SPVAuthSettings>(json);
-                return settings;
-            }
-            catch(Exception)
-            {
-                throw;
-            }
+            string json = await Task.Run(() => File.ReadAllText(filePath));
+            return JsonConvert.DeserializeObject<SPVAuthSettings>(json);
         }
     }
 }

@@ -252,7 +252,7 @@ namespace eFacturaManager.UI.ViewModels
         /// </summary>
         private async Task DownloadAndUpdateInvoiceRecord(ApiInvoiceRecord record, string path)
         {
-            await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
+            await eFacturaService.DownloadEInvoice(long.Parse(record.Id), path, loadCancellationSource.Token);
             record.FilePath = Path.Combine(path, record.Id + ".zip");
             record.FileName = record.FilePath;
             var fileInfo = new FileInfo(record.FilePath);
@@ -306,7 +306,7 @@ namespace eFacturaManager.UI.ViewModels
                     }
 
                     var record = mapper.Map<ApiInvoiceRecord>(item);
-                    bool downloaded = await eFacturaService.DownloadEInvoice((long?)long.Parse(record.Id), path, loadCancellationSource.Token);
+                    bool downloaded = await eFacturaService.DownloadEInvoice(long.Parse(record.Id), path, loadCancellationSource.Token);
                     // The archive path assumes DownloadEInvoice writes "<Id>.zip" into the output
                     // folder.
                     record.FileName = Path.Combine(path, record.Id + ".zip");
@@ -388,7 +388,7 @@ namespace eFacturaManager.UI.ViewModels
         {
             await Task.Run(async () =>
             {
-                List<TaxPayerDTO> _list = new List<TaxPayerDTO>();
+                List<TaxPayerDTO> taxPayerIds = new List<TaxPayerDTO>();
                 HashSet<string> uniqueCuis = new HashSet<string>();
 
                 foreach (var item in Records)
@@ -397,7 +397,7 @@ namespace eFacturaManager.UI.ViewModels
                     // several invoices, or by buyer and seller, is requested once.
                     if (uniqueCuis.Add(item.CifBeneficiar))
                     {
-                        _list.Add(new TaxPayerDTO()
+                        taxPayerIds.Add(new TaxPayerDTO()
                         {
                             cui = item.CifBeneficiar,
                             data = DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
@@ -406,7 +406,7 @@ namespace eFacturaManager.UI.ViewModels
 
                     if (uniqueCuis.Add(item.CifEmitent))
                     {
-                        _list.Add(new TaxPayerDTO()
+                        taxPayerIds.Add(new TaxPayerDTO()
                         {
                             cui = item.CifEmitent,
                             data = DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
@@ -414,22 +414,22 @@ namespace eFacturaManager.UI.ViewModels
                     }
                 }
 
-                var response = await taxPayerRepository.GetTaxPayersAsync(_list, CancellationToken.None);
+                var response = await taxPayerRepository.GetTaxPayersAsync(taxPayerIds, CancellationToken.None);
 
                 foreach (var item in Records)
                 {
                     // Records whose tax code has no match in the response keep the name taken from
                     // the invoice.
-                    var taxPayer = response.FirstOrDefault(tp => tp.date_generale.cui.ToString() == item.CifBeneficiar);
-                    if (taxPayer != null)
+                    var beneficiar = response.FirstOrDefault(tp => tp.date_generale.cui.ToString() == item.CifBeneficiar);
+                    if (beneficiar != null)
                     {
-                        item.Beneficiar = taxPayer.date_generale.denumire.ToString();
+                        item.Beneficiar = beneficiar.date_generale.denumire.ToString();
                     }
 
-                    var taxPayer1 = response.FirstOrDefault(tp => tp.date_generale.cui.ToString() == item.CifEmitent);
-                    if (taxPayer1 != null)
+                    var emitent = response.FirstOrDefault(tp => tp.date_generale.cui.ToString() == item.CifEmitent);
+                    if (emitent != null)
                     {
-                        item.Emitent = taxPayer1.date_generale.denumire.ToString();
+                        item.Emitent = emitent.date_generale.denumire.ToString();
                     }
                 }
             });

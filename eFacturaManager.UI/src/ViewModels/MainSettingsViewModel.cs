@@ -54,13 +54,12 @@ namespace eFacturaManager.UI.ViewModels
         /// </summary>
         private string OpenDialog()
         {
-            Microsoft.Win32.OpenFolderDialog dialog  = new Microsoft.Win32.OpenFolderDialog();
+            OpenFolderDialog dialog = new OpenFolderDialog();
             dialog.Title = "Select Folder";
 
             if (dialog.ShowDialog() == true)
             {
-                string selectedFolder = dialog.FolderName;
-                return selectedFolder;
+                return dialog.FolderName;
             }
 
             return string.Empty;
